@@ -1,0 +1,17 @@
+using Microsoft.AspNetCore.SignalR;
+using GALREVAN.BaseService.Entities;
+using GALREVAN.Framework.SignalRUtils;
+
+namespace GALREVAN.BaseContact.Business.ResPartners.SignalRHubs
+{
+    /// <summary>
+    /// Pushes partner changes to connected users through ResPartnerHub under the name "resPartner".
+    /// </summary>
+    public class ResPartnerBroadcaster : BroadcasterBase<ResPartnerEntity, ResPartnerHub>, IBroadcaster<ResPartnerEntity>
+    {
+        public ResPartnerBroadcaster(IHubContext<ResPartnerHub> respartnerHubContext, IUserConnectionManager userConnectionManager) 
+            : base("resPartner", respartnerHubContext, userConnectionManager)
+        {
+        }
+    }
+}

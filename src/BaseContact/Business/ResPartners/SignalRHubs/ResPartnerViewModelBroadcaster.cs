@@ -1,0 +1,21 @@
+using Microsoft.AspNetCore.SignalR;
+using GALREVAN.Framework.SignalRUtils;
+using GALREVAN.ResContacts.Models;
+
+namespace GALREVAN.BaseContact.Business.ResPartners.SignalRHubs
+{
+    /// <summary>
+    /// Pushes partner view models to clients over the partner hub, addressed by the hub name
+    /// constant.
+    /// </summary>
+    public class ResPartnerViewModelBroadcaster : BroadcasterBase<ResPartnerViewModel, ResPartnerHub>, IBroadcaster<ResPartnerViewModel>
+    {
+        /// <summary>
+        /// The name passed here must equal the hub's own HubName, since both read "resPartner" and
+        /// are kept in step by hand.
+        /// </summary>
+        public ResPartnerViewModelBroadcaster(IHubContext<ResPartnerHub> respartnerHubContext, IUserConnectionManager userConnectionManager) : base(SignalRConstants.ResPartnerHubName, respartnerHubContext, userConnectionManager)
+        {
+        }
+    }
+}
