@@ -10,7 +10,7 @@ namespace GALREVAN.BaseContact.Business;
 /// Reads and writes partner-to-user links, always scoped by application so the same partner id
 /// under another application is never touched.
 /// </summary>
-public class ResPartnerMapUserRepository : IResPartnerMapUserRepository
+public class ResPartnerMapUserRepository : ResPartnerMapUser.IResPartnerMapUserService
 {
     private readonly BaseServiceDbContext _dataContext;
     public ResPartnerMapUserRepository(BaseServiceDbContext dataContext)

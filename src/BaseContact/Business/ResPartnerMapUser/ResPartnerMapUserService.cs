@@ -9,7 +9,7 @@ namespace GALREVAN.BaseContact.Business.ResPartnerMapUser;
 /// <summary>
 /// Enforces that a user is linked to at most one partner per application.
 /// </summary>
-public class ResPartnerMapUserService : IResPartnerMapUserService
+public class ResPartnerMapUserService : GALREVAN.BaseContact.Business.IResPartnerMapUserService
 {
     private readonly IResPartnerMapUserRepository _resPartnerMapUserRepository;
     private readonly IUserService _userService;

@@ -1,5 +1,5 @@
 using GALREVAN.BaseService.Business.Interfaces;
-using GALREVAN.BaseService.Business.Models;
+using GALREVAN.ResContacts.Models;
 using GALREVAN.BaseService.Entities;
 using GALREVAN.Framework.Common;
 using Microsoft.Extensions.Configuration;

@@ -1,7 +1,6 @@
-using GALREVAN.BaseService.Business.Models;
+using GALREVAN.ResContacts.Models;
 using GALREVAN.BaseService.Entities;
 using GALREVAN.Framework.Common;
-using GALREVAN.Framework.Common.Enums;
 
 namespace GALREVAN.BaseService.Business.Interfaces
 {

@@ -1,5 +1,6 @@
 using GALREVAN.BaseService.Entities;
 using GALREVAN.Framework.ApiUtils.Authentication;
+using GALREVAN.Framework.Business;
 using GALREVAN.Framework.Common;
 using GALREVAN.ResContacts.Models;
 

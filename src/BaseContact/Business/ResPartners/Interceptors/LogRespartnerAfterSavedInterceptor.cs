@@ -1,6 +1,7 @@
 using Convey.MessageBrokers;
 using Microsoft.Extensions.Logging;
-using GALREVAN.BaseContact.Business.ResPartner;
+using GALREVAN.BaseContact.Business.ResPartners;
+using GALREVAN.Framework.Business;
 using GALREVAN.BaseService.Entities;
 using GALREVAN.Framework.ApiUtils.Authentication;
 using GALREVAN.Framework.Logging.Models.Enums;
