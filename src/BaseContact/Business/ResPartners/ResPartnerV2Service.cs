@@ -23,9 +23,10 @@ public class ResPartnerV2Service : ResPartnerService, IResPartnerService
         IEnumerable<IRespartnerAfterSavedInterceptor> respartnerAfterSavedInterceptors,
         IResContactRepository resContactRepository,
         IEnumerable<IRespartnerAfterDeletedInterceptor> respartnerAfterDeletedInterceptors,
-        ILogger<ResPartnerService> logger
+        ILogger<ResPartnerService> logger,
+        IResPartnerMapUserService resPartnerMapUserService
     ) : base(resPartnerRepository, respartnerBeforeSaveInterceptors, respartnerAfterSavedInterceptors, resContactRepository, respartnerAfterDeletedInterceptors, logger)
-    { }
+    { _resPartnerMapUserService = resPartnerMapUserService; }
 
     public override async Task<ResPartnerEntity> DeleteAsync(Guid applicationId, Guid id, RequestUser actor)
     {
