@@ -92,8 +92,8 @@ public class ResPartnerDapperRepository : ResPartnerEfRepository, IResPartnerRep
 		conditionParameters.TryAdd("@ApplicationId", applicationId);
 		sqlConditionExpression += " AND [IsDeleted] = 0 ";
 
-		// The single full-text term goes through the same builder as ListTextSearch and uses the
-		// same @ListTextSearch{i} parameter names.
+		// The single full-text term goes through the same builder as ListTextSearch; every keyword
+		// gets a parameter name of its own.
 		if (!string.IsNullOrEmpty(queryModel.FullTextSearch))
 		{
 			var fullTextSearchExpression = BuildSearchExpression(
@@ -337,7 +337,7 @@ public class ResPartnerDapperRepository : ResPartnerEfRepository, IResPartnerRep
 		var field = new[] { "Code", "Vat", "Name", "Email", "PhoneNumber", "Street", "DisplayName" };
 		for (var i = 0; i < keywords.Count(); i++)
 		{
-			var search = $"@ListTextSearch{i}";
+			var search = $"@ListTextSearch{conditionParameters.Count}";
 			conditionString += " OR" + DapperDbContextExtensions.BuildContainsQueryString(field, search);
 			_ = conditionParameters.TryAdd(search, keywords.ElementAt(i));
 		}

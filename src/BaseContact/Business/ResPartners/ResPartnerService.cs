@@ -685,8 +685,11 @@ namespace GALREVAN.BaseContact.Business.ResPartners
 
                 if (foundEntity != null)
                 {
-                    // This entity keeps its old id as a key, so a child of an entity matched by
-                    // code keeps pointing at the old parent id.
+                    // A child of an entity matched by code is repointed at the partner found.
+                    if (parentIdsDict.ContainsKey(entity.Id))
+                    {
+                        parentIdsDict[entity.Id] = foundEntity.Id;
+                    }
                     entity.Id = foundEntity.Id;
                     continue;
                 }
