@@ -45,7 +45,7 @@ public class ResContactServiceTests : IDisposable
         var found = Find(saved.Id)!;
         Assert.Equal(("Anna", "Buyer"), (found.Name, found.Title));
         Assert.Null(found.TelephonesObject);
-        Assert.True(found.IsShared);
+        Assert.False(found.IsShared);
         Assert.Equal(TestHost.Actor.UserId, found.CreatedByUserId);
         Assert.Single(Page(new ResContactQueryModel()).Content);
         var updated = Events.Last();
@@ -134,6 +134,7 @@ public class ResContactServiceTests : IDisposable
 
         Assert.Equal(IResContactService.Message_ResContactNotFound, error.Message);
         Assert.Equal("Ann", Stored(ann.Id).Name);
+        Assert.Equal("Ann", Find(ann.Id)!.Name);
     }
 
     [Fact]
@@ -165,6 +166,8 @@ public class ResContactServiceTests : IDisposable
 
         Assert.Equal(IResContactRepository.Message_ResContactNotFound, single.Message);
         Assert.False(Stored(ann.Id).IsDeleted);
+        Save("Ann 2", c => c.Id = ann.Id);
+        Assert.Equal("Ann 2", Find(ann.Id)?.Name);
         Assert.DoesNotContain(Events, x => x.Action == ActionEvent.DELETED);
     }
 }

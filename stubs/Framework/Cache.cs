@@ -1,5 +1,6 @@
 // Stand-in for the maker's shared framework (GALREVAN.Framework.Cache): the cache service, kept in
-// memory.
+// memory. Like a distributed cache, it keeps values serialized and hands out copies.
+using System.Text.Json;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -17,18 +18,19 @@ namespace GALREVAN.Framework.Cache
         private readonly MemoryCache _cache = new(new MemoryCacheOptions());
 
         /// <summary>
-        /// Returns the kept value, or runs the factory and keeps its result unless it is null.
+        /// Returns a copy of the kept value, or runs the factory and keeps its result unless it is
+        /// null.
         /// </summary>
         public async Task<T> GetOrCreate<T>(string key, Func<Task<T>> factory)
         {
-            if (_cache.TryGetValue(key, out T? value))
+            if (_cache.TryGetValue(key, out string? json))
             {
-                return value!;
+                return JsonSerializer.Deserialize<T>(json!)!;
             }
-            value = await factory();
+            var value = await factory();
             if (value != null)
             {
-                _cache.Set(key, value);
+                _cache.Set(key, JsonSerializer.Serialize(value));
             }
             return value;
         }

@@ -182,7 +182,7 @@ namespace GALREVAN.BaseContact.Business.ResContact
 
         /// <summary>
         /// An empty Id gets a fresh Guid and is inserted. A known Id has its editable fields copied
-        /// onto the stored row, leaving ApplicationId, creation fields and IsShared unchanged. A
+        /// onto the stored row, leaving ApplicationId and creation fields unchanged. A
         /// non-empty Id that is not found is inserted with that Id.
         /// </summary>
         public virtual async Task<IEnumerable<ResContactEntity>> SaveAsync(Guid applicationId, IEnumerable<ResContactEntity> resContacts, Guid actorId)
@@ -231,6 +231,7 @@ namespace GALREVAN.BaseContact.Business.ResContact
                     entity.MetaContentType = resContact.MetaContentType;
                     entity.IsActive = resContact.IsActive;
                     entity.Order = resContact.Order;
+                    entity.IsShared = resContact.IsShared;
                     entity.LastModifiedOnDate = DateTime.Now;
                     entity.LastModifiedByUserId = actorId;
                     _dataContext.Contacts.Update(entity);

@@ -166,8 +166,6 @@ namespace GALREVAN.BaseContact.Business.ResContact
                 {
                     resContact.MetaContentType = model.MetaContentType;
                 }
-                // IsShared is applied here, but the repository's update branch never copies
-                // IsShared, so this change is not saved.
                 if (model.IsShared.HasValue)
                 {
                     resContact.IsShared = model.IsShared.Value;
