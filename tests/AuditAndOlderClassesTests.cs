@@ -1,7 +1,6 @@
 using Convey.MessageBrokers;
 using GALREVAN.BaseContact.Business.ResContact;
 using GALREVAN.BaseContact.Business.ResPartners;
-using GALREVAN.BaseService.Business.Implementations;
 using GALREVAN.BaseService.DB;
 using GALREVAN.BaseService.Entities;
 using GALREVAN.Framework.Cache;
