@@ -42,6 +42,7 @@ public class AuditAndOlderClassesTests
 
         var saved = host.Run<BaseServiceDbContext, ResContactEntity>(db => Service(db).SaveAsync(App, new ResContactEntity { Name = "Ann" }, TestHost.Actor.UserId));
         var listed = host.Run<BaseServiceDbContext, GALREVAN.Framework.Common.Pagination<ResContactEntity>>(db => Service(db).GetAllAsync(App, new ResContactQueryModel { Name = "An" }));
+        Assert.Null(host.Run<BaseServiceDbContext, ResContactEntity?>(db => Service(db).FindAsync(Guid.NewGuid(), saved.Id)));
         host.Run<BaseServiceDbContext, IEnumerable<ResContactEntity>>(db => Service(db).DeleteManyAsync(App, [saved.Id], TestHost.Actor.UserId));
 
         Assert.Equal([saved.Id], listed.Content.Select(x => x.Id));

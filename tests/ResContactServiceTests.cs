@@ -170,4 +170,16 @@ public class ResContactServiceTests : IDisposable
         Assert.Equal("Ann 2", Find(ann.Id)?.Name);
         Assert.DoesNotContain(Events, x => x.Action == ActionEvent.DELETED);
     }
+
+    [Fact]
+    public void AContactIsNeitherFoundNorDeletedThroughAnotherApplication()
+    {
+        var ann = Save("Ann");
+        var otherApp = Guid.NewGuid();
+        Assert.NotNull(Find(ann.Id));
+
+        Assert.Null(_host.Run<IResContactService, ResContactEntity?>(s => s.FindAsync(otherApp, ann.Id)!));
+        Assert.Throws<ArgumentException>(() => _host.Run<IResContactService, ResContactEntity>(s => s.DeleteAsync(otherApp, ann.Id, TestHost.Actor)));
+        Assert.False(Stored(ann.Id).IsDeleted);
+    }
 }

@@ -185,6 +185,7 @@ public class ResPartnerServiceTests : IDisposable
         var elsewhere = Save("E", applicationId: Guid.NewGuid());
 
         Assert.Equal("A", Run(s => s.FindAsync(App, a.Id)).Code);
+        Assert.Null(Run(s => s.FindAsync(elsewhere.ApplicationId, a.Id)));
         Assert.Equal("E", Run(s => s.FindAsync(elsewhere.Id)).Code);
         Assert.Null(Run(s => s.FindAsync(App, Guid.NewGuid())));
         Assert.Equal(a.Id, Run(s => s.FindByCodeAsync(App, "A")).Id);
@@ -212,6 +213,16 @@ public class ResPartnerServiceTests : IDisposable
     }
 
     [Fact]
+    public void PartnersWithoutIdOrCodeGetIdsOfTheirOwn()
+    {
+        var one = Save("", p => p.Name = "One");
+        var two = Save("", p => p.Name = "Two");
+
+        Assert.NotEqual(one.Id, two.Id);
+        Assert.Equal(("One", "Two"), (Stored(one.Id).Name, Stored(two.Id).Name));
+    }
+
+    [Fact]
     public void SaveRejectsAVatHeldByAnotherPartner()
     {
         var a = Save("A", p => p.Vat = "0101");
@@ -227,9 +238,10 @@ public class ResPartnerServiceTests : IDisposable
     public void PartnersOfAnotherApplicationAreCopiedInWithNewIdsAndParentLinks()
     {
         var otherApp = Guid.NewGuid();
-        var existing = Save("PARENT");
+        var existing = Save("PARENT", p => p.Vat = "0101");
         ResPartnerEntity Copy(string code, Guid? parentId = null) => new() { Id = Guid.NewGuid(), ApplicationId = otherApp, Code = code, ParentId = parentId };
         var (parent, newParent) = (Copy("PARENT"), Copy("NEWPARENT"));
+        parent.Vat = "0101";
         var (child, newChild) = (Copy("CHILD", parent.Id), Copy("NEWCHILD", newParent.Id));
         var originalIds = new[] { newParent.Id, child.Id, newChild.Id };
 

@@ -104,8 +104,8 @@ namespace GALREVAN.BaseContact.Business.ResContact
         }
 
         /// <summary>
-        /// Reads a contact through the cache keyed by id alone, so a cached entry is returned
-        /// whatever applicationId is passed. The database lookup skips deleted rows and rows from
+        /// Reads a contact through the cache keyed by id alone; a cached entry of another
+        /// application is not returned. The database lookup skips deleted rows and rows from
         /// other applications.
         /// </summary>
         public virtual async Task<ResContactEntity> FindAsync(Guid applicationId, Guid id)
@@ -116,7 +116,7 @@ namespace GALREVAN.BaseContact.Business.ResContact
                     var contact = await _dataContext.Contacts.AsNoTracking().FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.IsDeleted == false && x.Id == id);
                     return contact;
                 });
-            return resContact;
+            return resContact?.ApplicationId == applicationId ? resContact : null;
         }
 
         /// <summary>

@@ -82,8 +82,8 @@ namespace GALREVAN.BaseContact.Business.ResContact
             var resUpdates = new List<ResContactEntity>();
             foreach (var model in models)
             {
-                // The object may be the cached instance, so these changes affect it directly until
-                // the save evicts the entry.
+                // The cache hands out a copy, so when a later id throws, these changes are dropped
+                // and the cached entry stays as it was.
                 var resContact = await FindAsync(applicationId, model.Id);
                 if (resContact == null)
                 {

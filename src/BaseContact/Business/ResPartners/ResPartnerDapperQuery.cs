@@ -98,15 +98,15 @@ public class ResPartnerDapperQuery : ResPartnerEfRepository, IResPartnerReposito
         }
         if (!string.IsNullOrWhiteSpace(queryModel.Name))
         {
-            conditionQuery += "AND ([Name] LIKE N'$'+ @Name +'$' OR" +
-                              "[DisplayName] LIKE N'$'+ @Name +'$' OR" +
-                              " [Title] LIKE N'$'+ @Name +'$') ";
+            conditionQuery += "AND ([Name] LIKE N'%'+ @Name +'%' OR" +
+                              "[DisplayName] LIKE N'%'+ @Name +'%' OR" +
+                              " [Title] LIKE N'%'+ @Name +'%') ";
             conditionParameters.TryAdd("@Name", queryModel.Name.ToLower());
         }
         if (!string.IsNullOrWhiteSpace(queryModel.NameAndVat))
         {
-            conditionQuery += "AND ([Name] LIKE N'$'+ @NameAndVat +'$' OR" +
-                              "[Vat] LIKE N'$'+ @NameAndVat +'$') ";
+            conditionQuery += "AND ([Name] LIKE N'%'+ @NameAndVat +'%' OR" +
+                              "[Vat] LIKE N'%'+ @NameAndVat +'%') ";
             conditionParameters.TryAdd("@NameAndVat", queryModel.NameAndVat.ToLower());
         }
         if (!string.IsNullOrWhiteSpace(queryModel.Type))
@@ -244,7 +244,7 @@ public class ResPartnerDapperQuery : ResPartnerEfRepository, IResPartnerReposito
         // the slice below throws. Both callers check for this first.
         for (int i = 0; i < keywords.Count(); i++)
         {
-            var paramKeyword = $"@ListTextSearch{i}";
+            var paramKeyword = $"@ListTextSearch{conditionParameters.Count}";
             conditionQuery += " OR" + searchField.BuildContainsQueryString(paramKeyword, true);
             conditionParameters.TryAdd(paramKeyword, keywords.ElementAt(i));
         }

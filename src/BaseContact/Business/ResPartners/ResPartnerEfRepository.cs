@@ -82,7 +82,8 @@ public class ResPartnerEfRepository : IResPartnerRepository
     }
 
     /// <summary>
-    /// Reads through the cache keyed by id, or straight from the database when ignoreCache is true.
+    /// Reads through the cache keyed by id, or straight from the database when ignoreCache is true;
+    /// a cached partner of another application is not returned.
     /// </summary>
     public virtual async Task<ResPartnerEntity?> FindAsync(Guid applicationId, Guid id, bool ignoreCache)
     {
@@ -90,8 +91,9 @@ public class ResPartnerEfRepository : IResPartnerRepository
         {
             return await LiveResPartners(applicationId).FirstOrDefaultAsync(x => x.Id == id);
         }
-        return await _cacheService.GetOrCreate(BuildCacheKey(id),
+        var resPartner = await _cacheService.GetOrCreate(BuildCacheKey(id),
             () => LiveResPartners(applicationId).FirstOrDefaultAsync(x => x.Id == id));
+        return resPartner?.ApplicationId == applicationId ? resPartner : null;
     }
 
     public virtual async Task<ResPartnerEntity?> FindByCodeAsync(Guid applicationId, string code)

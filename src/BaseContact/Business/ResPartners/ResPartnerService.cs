@@ -535,24 +535,14 @@ namespace GALREVAN.BaseContact.Business.ResPartners
             foreach (var respartner in resPartners)
             {
                 // A missing id is derived from the type name, application id and Code, so resaving
-                // the same code in the same application yields the same id.
+                // the same code in the same application yields the same id; without a Code it is random.
                 if (respartner.Id == Guid.Empty)
                 {
-                    respartner.Id = GuidUtils.GenerateGuidFromString($"{nameof(ResPartnerEntity)}-{applicationId}-{respartner.Code}");
+                    respartner.Id = string.IsNullOrEmpty(respartner.Code) ? Guid.NewGuid() : GuidUtils.GenerateGuidFromString($"{nameof(ResPartnerEntity)}-{applicationId}-{respartner.Code}");
                 }
                 if (respartner.ApplicationId == Guid.Empty)
                 {
                     respartner.ApplicationId = applicationId;
-                }
-
-                // The check runs after id assignment so the partner's own existing record is not
-                // counted as a clash.
-                if (!string.IsNullOrEmpty(respartner.Vat))
-                {
-                    if (!await IsVatAvailable(applicationId, respartner.Id, respartner.Vat))
-                    {
-                        throw new ArgumentException("VatExists");
-                    }
                 }
             }
 
@@ -561,6 +551,19 @@ namespace GALREVAN.BaseContact.Business.ResPartners
             if (resPartners.Any(x => x.ApplicationId != applicationId))
             {
                 await RecreateIdAndParentIdAsync(applicationId, resPartners);
+            }
+
+            foreach (var respartner in resPartners)
+            {
+                // The check runs after id assignment and the copy's remapping, so the partner's own
+                // existing record is not counted as a clash.
+                if (!string.IsNullOrEmpty(respartner.Vat))
+                {
+                    if (!await IsVatAvailable(applicationId, respartner.Id, respartner.Vat))
+                    {
+                        throw new ArgumentException("VatExists");
+                    }
+                }
             }
 
             // After-save interceptors receive what the repository returned, not the input list.

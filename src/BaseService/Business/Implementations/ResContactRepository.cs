@@ -112,10 +112,9 @@ namespace GALREVAN.BaseService.Business.Implementations
         public virtual async Task<ResContactEntity?> FindAsync(Guid applicationId, Guid id)
         {
             var cacheKey = BuildCacheKey(id);
-            // The cache key holds only the contact id, not the application id. The application
-            // filter therefore applies only when the entry is first loaded, and later hits return
-            // whatever was cached under that id.
-            return await _cacheService.GetOrCreate(cacheKey, async () =>
+            // The cache key holds only the contact id, not the application id, so a cached entry
+            // is returned only when it belongs to the application asked for.
+            var resContact = await _cacheService.GetOrCreate(cacheKey, async () =>
             {
                 return await _dataContext.Contacts
                     .AsNoTracking()
@@ -123,6 +122,7 @@ namespace GALREVAN.BaseService.Business.Implementations
                                 && x.IsDeleted == false
                                 && x.Id == id);
             });
+            return resContact?.ApplicationId == applicationId ? resContact : null;
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace GALREVAN.BaseContact.Business.ResPartners.Interceptors
                 // and "DeleteResPartner[]".
                 var mesageLogging = new LogTrackingCreateEvent(applicationId, Guid.NewGuid(), "ResPartner", actor.UserId,
                           "ResPartner", ActionEvent.DELETED,
-                          "ResContactEntity", string.Join(",", resPartners.Select(x => x.Id.ToString())),
+                          "ResPartnerEntity", string.Join(",", resPartners.Select(x => x.Id.ToString())),
                           "DeleteResPartner[" + string.Join(",", resPartners.Select(x => x.Name)) + "]",
                           DateTime.UtcNow);
 

@@ -34,7 +34,7 @@ namespace GALREVAN.BaseContact.Business.ResPartners.Interceptors
                 // each time.
                 var mesageLogging = new LogTrackingCreateEvent(applicationId, Guid.NewGuid(), "ResPartner", actor.UserId,
                             "ResPartner", ActionEvent.UPDATED,
-                            "ResContactEntity", string.Join(",", resPartners.Select(x => x.Id.ToString())),
+                            "ResPartnerEntity", string.Join(",", resPartners.Select(x => x.Id.ToString())),
                             "ModifyResPartner[" + string.Join(",", resPartners.Select(x => x.Name)) + "]",
                             DateTime.UtcNow);
 
