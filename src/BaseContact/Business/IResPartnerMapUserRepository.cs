@@ -14,10 +14,10 @@ public interface IResPartnerMapUserRepository
     Task<IEnumerable<Guid>> AddUsersByResPartnerAsync(Guid applicationId, Guid resPartnerId, IEnumerable<Guid> userIds);
 
     /// <summary>
-    /// The name is misleading: it finds a link of the user to a partner other than resPartnerId.
+    /// Finds a link of the user to a partner other than resPartnerId.
     /// </summary>
-    Task<ResPartnerMapUserEntity?> FindUserWithoutResPartnerAsync(Guid applicationId, Guid resPartnerId, Guid userId);
+    Task<ResPartnerMapUserEntity?> FindUserInOtherResPartnerAsync(Guid applicationId, Guid resPartnerId, Guid userId);
     Task<IEnumerable<Guid>> DeleteUsersByResPartnerAsync(Guid applicationId, Guid resPartnerId, IEnumerable<Guid> userIds);
-    Task<IEnumerable<Guid>> DeleteUsersByResPartnerAsync(Guid applicationId, IEnumerable<Guid> resPartnerId);
+    Task<IEnumerable<Guid>> DeleteUsersByResPartnerAsync(Guid applicationId, IEnumerable<Guid> resPartnerIds);
     Task<IEnumerable<Guid>> DeleteUsersByResPartnerAsync(Guid applicationId, Guid resPartnerId);
 }

@@ -25,10 +25,7 @@ namespace GALREVAN.BaseContact.Business.ResContact
         Task<IEnumerable<ResContactEntity>> GetContactsByRefAsync(Guid applicationId, string reference);
         Task<ResContactEntity> FindAsync(Guid applicationId, Guid id);
 
-        /// <summary>
-        /// The parameter is named resPartner but carries a contact entity.
-        /// </summary>
-        Task<ResContactEntity> SaveAsync(Guid applicationId, ResContactEntity resPartner, RequestUser actor);
+        Task<ResContactEntity> SaveAsync(Guid applicationId, ResContactEntity resContact, RequestUser actor);
         Task<ResContactResponseModel> PatchUpdateAsync(Guid applicationId, ResContactPatchUpdateResquestModel model, RequestUser actor);
         /// <summary>
         /// Batch form of the patch above, returning one response model per input model.

@@ -47,7 +47,7 @@ public class ResPartnerMapUserRepository : IResPartnerMapUserRepository
     /// Returns a link of this user to any other partner in the application, or null if the user is
     /// free.
     /// </summary>
-    public async Task<ResPartnerMapUserEntity?> FindUserWithoutResPartnerAsync(Guid applicationId, Guid resPartnerId, Guid userId)
+    public async Task<ResPartnerMapUserEntity?> FindUserInOtherResPartnerAsync(Guid applicationId, Guid resPartnerId, Guid userId)
     {
         return await _dataContext.ResPartnerMapUserEntities.FirstOrDefaultAsync(
             x => x.UserId == userId &&

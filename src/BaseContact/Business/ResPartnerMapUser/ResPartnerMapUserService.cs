@@ -30,7 +30,7 @@ public class ResPartnerMapUserService : GALREVAN.BaseContact.Business.IResPartne
         // at once can still link the same user to two partners.
         foreach (var userId in userIds)
         {
-            if (await _resPartnerMapUserRepository.FindUserWithoutResPartnerAsync(applicationId, resPartnerId, userId) != null)
+            if (await _resPartnerMapUserRepository.FindUserInOtherResPartnerAsync(applicationId, resPartnerId, userId) != null)
             {
                 var user =await _userService.FindAsync(applicationId, userId);
                 // The message is "UserUsed" with the user name joined directly after it, or the id

@@ -22,20 +22,14 @@ namespace GALREVAN.BaseContact.Business.ResPartners
         public const string Message_CodeExists = "CodeExists";
 
         Task<Pagination<ResPartnerEntity>> GetAllAsync(Guid applicationId, ResPartnerQueryModel queryModel);
-        /// <summary>
-        /// Despite the singular name, applicationId is a list of application ids.
-        /// </summary>
-        Task<Pagination<ResPartnerEntity>> GetAllAsync(List<Guid> applicationId, ResPartnerQueryModel queryModel);
+        Task<Pagination<ResPartnerEntity>> GetAllAsync(List<Guid> applicationIds, ResPartnerQueryModel queryModel);
         Task<IEnumerable<ResPartnerEntity>> ListAllAsync(Guid applicationId, ResPartnerQueryModel queryModel);
 
         Task<ResPartnerEntity> FindAsync(Guid applicationId, Guid id);
         Task<ResPartnerEntity> FindAsync(Guid id);
         Task<ResPartnerEntity> FindByCodeAsync(Guid applicationId, string code);
         Task<ResPartnerEntity> FindByCodeAsync(Guid applicationId, string type, string code);
-        /// <summary>
-        /// taxCode here is the VAT number matched by the repository's FindByVatAsync.
-        /// </summary>
-        Task<ResPartnerEntity> FindByVatAsync(Guid applicationId, string taxCode);
+        Task<ResPartnerEntity> FindByVatAsync(Guid applicationId, string vat);
         Task<ResPartnerEntity> FindByEmailAsync(Guid applicationId, string email);
         Task<IEnumerable<ResPartnerEntity>> FindByUserIdAsync(Guid applicationId, Guid userId);
         Task<IEnumerable<ResPartnerEntity>> ListByIdsAsync(Guid applicationId, IEnumerable<Guid> ids);
@@ -64,10 +58,7 @@ namespace GALREVAN.BaseContact.Business.ResPartners
         /// Checks without an application scope.
         /// </summary>
         Task<bool> IsCodeAvailable(Guid? resPartnerId, string code);
-        /// <summary>
-        /// The code parameter holds the VAT number being checked.
-        /// </summary>
-        Task<bool> IsVatAvailable(Guid applicationId, Guid? resPartnerId, string code);
+        Task<bool> IsVatAvailable(Guid applicationId, Guid? resPartnerId, string vat);
         /// <summary>
         /// Availability is checked within one type, matching FindByCodeAsync with a type.
         /// </summary>

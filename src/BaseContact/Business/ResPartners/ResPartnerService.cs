@@ -618,9 +618,9 @@ namespace GALREVAN.BaseContact.Business.ResPartners
         /// <summary>
         /// Same rule as IsCodeAvailable, applied to VAT numbers within one application.
         /// </summary>
-        public virtual async Task<bool> IsVatAvailable(Guid applicationEntityId, Guid? resPartnerId, string vat)
+        public virtual async Task<bool> IsVatAvailable(Guid applicationId, Guid? resPartnerId, string vat)
         {
-            var respartner = await _resPartnerRepository.FindByVatAsync(applicationEntityId, vat);
+            var respartner = await _resPartnerRepository.FindByVatAsync(applicationId, vat);
             if (respartner == null)
             {
                 return true;
@@ -635,9 +635,9 @@ namespace GALREVAN.BaseContact.Business.ResPartners
         /// <summary>
         /// Same rule as IsCodeAvailable, with the lookup narrowed to a partner type.
         /// </summary>
-        public virtual async Task<bool> IsCodeByTypeAvailable(Guid applicationEntityId, string type, Guid? resPartnerId, string code)
+        public virtual async Task<bool> IsCodeByTypeAvailable(Guid applicationId, string type, Guid? resPartnerId, string code)
         {
-            var respartner = await _resPartnerRepository.FindByCodeAsync(applicationEntityId, type, code);
+            var respartner = await _resPartnerRepository.FindByCodeAsync(applicationId, type, code);
 
             if (respartner == null)
             {

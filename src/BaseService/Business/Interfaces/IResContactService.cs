@@ -17,10 +17,7 @@ namespace GALREVAN.BaseService.Business.Interfaces
 
         Task<Pagination<ResContactEntity>> GetAllAsync(Guid applicationId, ResContactQueryModel queryModel);
         Task<ResContactEntity> FindAsync(Guid applicationId, Guid id);
-        /// <summary>
-        /// Despite its name, the resPartner argument is a contact entity.
-        /// </summary>
-        Task<ResContactEntity> SaveAsync(Guid applicationId, ResContactEntity resPartner, Guid actorId);
+        Task<ResContactEntity> SaveAsync(Guid applicationId, ResContactEntity resContact, Guid actorId);
         Task<ResContactEntity> DeleteAsync(Guid applicationId, Guid id, Guid actorId);
         Task<IEnumerable<ResContactEntity>> DeleteManyAsync(Guid applicationId, IEnumerable<Guid> deleteIds, Guid actorId);
     }

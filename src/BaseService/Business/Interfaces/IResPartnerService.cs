@@ -36,11 +36,7 @@ namespace GALREVAN.BaseService.Business.Interfaces
 
         Task<ResPartnerEntity> FindByCodeAsync(Guid applicationId, string code, string type);
 
-        /// <summary>
-        /// Same lookup as the repository's FindByVatAsync; here the tax number parameter is named
-        /// taxCode.
-        /// </summary>
-        Task<ResPartnerEntity> FindByVatAsync(Guid applicationId, string taxCode);
+        Task<ResPartnerEntity> FindByVatAsync(Guid applicationId, string vat);
 
         Task<ResPartnerEntity> FindByUserIdAsync(Guid applicationId, Guid userId);
 
