@@ -134,7 +134,7 @@ namespace GALREVAN.BaseContact.Business.ResPartners
             {
                 if (await _resPartnerRepository.FindByVatAsync(applicationId, resPartner.Vat) != null)
                 {
-                    throw new ArgumentException("VatExists");
+                    throw new ArgumentException(IResPartnerService.Message_VatExists);
                 }
             }
 
@@ -196,14 +196,14 @@ namespace GALREVAN.BaseContact.Business.ResPartners
             {
                 if (!await IsCodeAvailable(applicationId, respartnerId, model.Code))
                 {
-                    throw new ArgumentException("CodeExists");
+                    throw new ArgumentException(IResPartnerService.Message_CodeExists);
                 }
             }
 
             var respartner = await FindAsync(applicationId, respartnerId);
             if (respartner == null)
             {
-                throw new ArgumentException("ResPartnerNotFound");
+                throw new ArgumentException(IResPartnerService.Message_ResPartnerNotFound);
             }
 
             if (!string.IsNullOrEmpty(model.Code))
@@ -561,7 +561,7 @@ namespace GALREVAN.BaseContact.Business.ResPartners
                 {
                     if (!await IsVatAvailable(applicationId, respartner.Id, respartner.Vat))
                     {
-                        throw new ArgumentException("VatExists");
+                        throw new ArgumentException(IResPartnerService.Message_VatExists);
                     }
                 }
             }
@@ -658,7 +658,7 @@ namespace GALREVAN.BaseContact.Business.ResPartners
             var respartner = await FindAsync(applicationId, respartnerId);
             if (respartner == null)
             {
-                throw new ArgumentException("ResPartnerNotFound");
+                throw new ArgumentException(IResPartnerService.Message_ResPartnerNotFound);
             }
 
             respartner.UserId = model.UserId;

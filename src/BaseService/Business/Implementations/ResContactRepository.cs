@@ -134,7 +134,7 @@ namespace GALREVAN.BaseService.Business.Implementations
             var resContact = await FindAsync(applicationId, id);
             if (resContact == null)
             {
-                throw new ArgumentException("ResContactNotFound");
+                throw new ArgumentException(IResContactRepository.Message_ResContactNotFound);
             }
 
             resContact.IsDeleted = true;
@@ -161,7 +161,7 @@ namespace GALREVAN.BaseService.Business.Implementations
                 var resContact = await FindAsync(applicationId, id);
                 if (resContact == null)
                 {
-                    throw new ArgumentException("ResContactNotFound");
+                    throw new ArgumentException(IResContactRepository.Message_ResContactNotFound);
                 }
 
                 resContact.IsDeleted = true;

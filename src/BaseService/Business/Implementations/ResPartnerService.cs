@@ -90,7 +90,7 @@ namespace GALREVAN.BaseService.Business.Implementations
                 var checkExist = await _resPartnerRepository.FindByVatAsync(applicationId, resPartner.Vat);
                 if (checkExist != null)
                 {
-                    throw new ArgumentException("VatExists");
+                    throw new ArgumentException(IResPartnerService.Message_VatExists);
                 }
             }
 

@@ -5,12 +5,12 @@ using GALREVAN.Framework.SignalRUtils;
 namespace GALREVAN.BaseContact.Business.ResPartners.SignalRHubs
 {
     /// <summary>
-    /// Pushes partner changes to connected users through ResPartnerHub under the name "resPartner".
+    /// Pushes partner changes to connected users through ResPartnerHub under SignalRConstants.ResPartnerHubName.
     /// </summary>
     public class ResPartnerBroadcaster : BroadcasterBase<ResPartnerEntity, ResPartnerHub>, IBroadcaster<ResPartnerEntity>
     {
         public ResPartnerBroadcaster(IHubContext<ResPartnerHub> respartnerHubContext, IUserConnectionManager userConnectionManager) 
-            : base("resPartner", respartnerHubContext, userConnectionManager)
+            : base(SignalRConstants.ResPartnerHubName, respartnerHubContext, userConnectionManager)
         {
         }
     }

@@ -10,7 +10,7 @@ namespace GALREVAN.BaseContact.Business.ResPartners.SignalRHubs
     /// </summary>
     public class ResPartnerHub : UserManagerBaseHub
     {
-        public const string HubName = "resPartner";
+        public const string HubName = SignalRConstants.ResPartnerHubName;
 
         public ResPartnerHub(IUserConnectionManager userConnectionManager, IAuthenticationRequest authenticationRequest) : base(userConnectionManager, authenticationRequest)
         {

@@ -10,10 +10,6 @@ namespace GALREVAN.BaseContact.Business.ResPartners.SignalRHubs
     /// </summary>
     public class ResPartnerViewModelBroadcaster : BroadcasterBase<ResPartnerViewModel, ResPartnerHub>, IBroadcaster<ResPartnerViewModel>
     {
-        /// <summary>
-        /// The name passed here must equal the hub's own HubName, since both read "resPartner" and
-        /// are kept in step by hand.
-        /// </summary>
         public ResPartnerViewModelBroadcaster(IHubContext<ResPartnerHub> respartnerHubContext, IUserConnectionManager userConnectionManager) : base(SignalRConstants.ResPartnerHubName, respartnerHubContext, userConnectionManager)
         {
         }

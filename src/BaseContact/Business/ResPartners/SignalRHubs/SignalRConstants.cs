@@ -3,7 +3,7 @@ namespace GALREVAN.BaseContact.Business.ResPartners.SignalRHubs
     public class SignalRConstants
     {
         /// <summary>
-        /// Has to match ResPartnerHub.HubName, or broadcasts target a hub name nobody joined.
+        /// The name of ResPartnerHub, which both broadcasters address.
         /// </summary>
         public const string ResPartnerHubName = "resPartner";
     }
