@@ -99,8 +99,7 @@ namespace GALREVAN.BaseContact.Business.ResContact
             {
                 content.Add(await FindAsync(applicationId, i));
             }
-            var pagination = new Pagination<ResContactEntity>(content, idsPage.TotalRecords, idsPage.CurrentPage, idsPage.PageSize);
-            return pagination;
+            return new Pagination<ResContactEntity>(content, idsPage.TotalRecords, idsPage.CurrentPage, idsPage.PageSize);
         }
 
         /// <summary>
@@ -113,8 +112,7 @@ namespace GALREVAN.BaseContact.Business.ResContact
             var cacheKey = BuildCacheKey(id);
             var resContact = await _cacheService.GetOrCreate(cacheKey, async () =>
                 {
-                    var contact = await _dataContext.Contacts.AsNoTracking().FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.IsDeleted == false && x.Id == id);
-                    return contact;
+                    return await _dataContext.Contacts.AsNoTracking().FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.IsDeleted == false && x.Id == id);
                 });
             return resContact?.ApplicationId == applicationId ? resContact : null;
         }

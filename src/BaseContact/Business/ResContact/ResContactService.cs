@@ -28,8 +28,7 @@ namespace GALREVAN.BaseContact.Business.ResContact
 
         public virtual async Task<Pagination<ResContactEntity>> GetAllAsync(Guid applicationId, ResContactQueryModel queryModel)
         {
-            var result = await _resContactRepository.GetAllAsync(applicationId, queryModel);
-            return result;
+            return await _resContactRepository.GetAllAsync(applicationId, queryModel);
         }
 
         public virtual async Task<IEnumerable<ResContactEntity>> GetContactsByRefAsync(Guid applicationId, string reference)
@@ -46,8 +45,7 @@ namespace GALREVAN.BaseContact.Business.ResContact
 
         public virtual async Task<ResContactEntity> FindAsync(Guid applicationId, Guid id)
         {
-            var resContact = await _resContactRepository.FindAsync(applicationId, id);
-            return resContact;
+            return await _resContactRepository.FindAsync(applicationId, id);
         }
 
         public virtual async Task<ResContactEntity> SaveAsync(Guid applicationId, ResContactEntity resContact, RequestUser actor)

@@ -20,7 +20,6 @@ namespace GALREVAN.BaseService.Business.Implementations
         private readonly BaseServiceDbContext _dataContext;
         private readonly ICacheService _cacheService;
 
-        // --- Auto-Injection Constructor ---
         public ResContactRepository(BaseServiceDbContext dataContext, ICacheService cacheService)
         {
             _dataContext = dataContext;
